@@ -330,12 +330,13 @@ namespace Elvatec.Deploy.LocalTools
                     // Removing from DownloadingXapCol also removes it from OperateXapCol through
                     // the FullSync mirror.
                     App.XapViewModelDataContext.DownloadingXapCol.Remove(e.DownloadedXap);
-                    CollectionTools.TryAddXapItem(e.DownloadedXap, App.XapViewModelDataContext.DownloadXapCol);
+                    App.XapViewModelDataContext.TryAddXapItem(e.DownloadedXap, App.XapViewModelDataContext.DownloadXapCol);
                 }
             }));
 
-            // Deploys to CurrentOperatingEzDevice, which is the emulator unless changed.
-            if (e.DownloadedXap.DeployAfterDownload)
+            // Deploys a package that downloaded to CurrentOperatingEzDevice, which is the emulator
+            // unless changed.
+            if (e.Error == null && e.DownloadedXap.DeployAfterDownload)
             {
                 Collection<EzXap> ezXaps = new Collection<EzXap>() { e.DownloadedXap };
                 App.DeviceViewModelDataContext.CurrentOperatingEzDevice.RunDeployAsync(ezXaps, App.XapViewModelDataContext.DeployXapCol);
