@@ -5,7 +5,6 @@ namespace Marketplace
 {
     using System;
     using System.IO;
-    using System.Linq;
     using System.Net;
     using System.Security;
     using System.Text;
