@@ -37,11 +37,6 @@ namespace Marketplace
             this.listener.BeginGetContext(this.OnRequest, null);
         }
 
-        public void Stop()
-        {
-            this.listener.Close();
-        }
-
         private void OnRequest(IAsyncResult result)
         {
             HttpListenerContext context;

@@ -12,16 +12,16 @@ namespace Microsoft.SmartDevice.Connectivity
     {
         private readonly string folder;
 
+        private readonly string name;
+
         private readonly bool isEmulator;
 
         private Device(string name, bool isEmulator)
         {
-            this.Name = name;
+            this.name = name;
             this.isEmulator = isEmulator;
             this.folder = Path.Combine(Environment.GetEnvironmentVariable("WP7_DEVICE_ROOT") ?? Path.Combine(Path.GetTempPath(), "wp7-devices"), name);
         }
-
-        public string Name { get; private set; }
 
         /// <summary>
         /// The phone first, the emulator second.
@@ -42,7 +42,7 @@ namespace Microsoft.SmartDevice.Connectivity
             }
             else if (!Directory.Exists(this.folder))
             {
-                throw new IOException(this.Name + " is not attached");
+                throw new IOException(this.name + " is not attached");
             }
         }
 

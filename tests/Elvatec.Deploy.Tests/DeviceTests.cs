@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using System.ComponentModel;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using DrateZo.WP7Tools.DeviceTools;
 using DrateZo.WP7Tools.RemoteTools;
 using DrateZo.WP7Tools.XapTools;
@@ -70,8 +68,9 @@ namespace Elvatec.Deploy.Tests
             Deploy(emulator, first);
             Device device = emulator.ConnectionManager.CurrentDevice;
             RemoteApplication app = device.GetApplication(guid);
-            File.WriteAllText(Path.Combine(Path.GetTempPath(), "old.txt"), "old");
-            app.GetIsolatedStore().SendFile(Path.Combine(Path.GetTempPath(), "old.txt"), @"\old.txt");
+            string old = Path.Combine(TestEnvironment.Root, "old.txt");
+            File.WriteAllText(old, "old");
+            app.GetIsolatedStore().SendFile(old, @"\old.txt");
 
             Deploy(emulator, new EzXap(first.FilePath) { AppGuid = guid });
 

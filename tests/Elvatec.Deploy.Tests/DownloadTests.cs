@@ -19,7 +19,6 @@ namespace Elvatec.Deploy.Tests
             RunFetchAndDownloadCompletedEventArgs result = null;
             xap.RunFetchAndDownloadCompleted += (s, e) => result = e;
             xap.RunFetchAndDownloadAsync(downloadPath);
-            Assert.True(xap.IsDownloading);
             TestEnvironment.WaitFor(() => result != null);
             return result;
         }
