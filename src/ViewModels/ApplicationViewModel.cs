@@ -148,14 +148,14 @@ namespace Elvatec.Deploy.ViewModels
 
                 RemoteApplications = appVMList;
             }
-            catch
+            catch (Exception excep)
             {
-                // On failure both properties are cleared and the exception propagates. This
-                // handler therefore raises LoadRemoteApplicationCompleted only after the list was
-                // built.
+                // On failure both properties are cleared and the completion event carries the
+                // error instead of the list.
                 RemoteApplications = null;
                 SelectedRemoteApplication = null;
-                throw;
+                NotifyLoadRemoteApplicationCompleted(sender, new RunWorkerCompletedEventArgs(null, e.Error ?? excep, e.Cancelled));
+                return;
             }
             NotifyLoadRemoteApplicationCompleted(sender, e);
         }

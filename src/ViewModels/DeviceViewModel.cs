@@ -36,7 +36,7 @@ namespace Elvatec.Deploy.ViewModels
                 if (this._currentEzDevice != value)
                 {
                     this._currentEzDevice = value;
-                    this.NotifyPropertyChanged("CurrentDevice");
+                    this.NotifyPropertyChanged("CurrentEzDevice");
                 }
             }
         }

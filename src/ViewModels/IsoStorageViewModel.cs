@@ -105,12 +105,16 @@ namespace Elvatec.Deploy.ViewModels
                 return _SelectedDirectory;
             }
 
-            // Subscribes to the new directory's own selection so that SelectedFiles follows it. A
-            // null directory subscribes to nothing.
+            // Moves the subscription from the old directory's selection to the new one's, so that
+            // SelectedFiles follows it. A null directory subscribes to nothing.
             set
             {
                 if (_SelectedDirectory != value)
                 {
+                    if (_SelectedDirectory != null)
+                    {
+                        _SelectedDirectory.SelectedFiles.CollectionChanged -= new NotifyCollectionChangedEventHandler(SelectedFiles_CollectionChanged);
+                    }
                     _SelectedDirectory = value;
                     if (value != null)
                     {

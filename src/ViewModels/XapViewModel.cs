@@ -98,7 +98,7 @@ namespace Elvatec.Deploy.ViewModels
                 if (this._deployXapCol != value)
                 {
                     this._deployXapCol = value;
-                    this.NotifyPropertyChanged("DeployinXapCollection");
+                    this.NotifyPropertyChanged("DeployXapCol");
                 }
             }
         }
@@ -167,7 +167,7 @@ namespace Elvatec.Deploy.ViewModels
                 if (this._operateXapCol != value)
                 {
                     this._operateXapCol = value;
-                    this.NotifyPropertyChanged("OperatiingXapCollection");
+                    this.NotifyPropertyChanged("OperateXapCol");
                 }
             }
         }
@@ -339,13 +339,13 @@ namespace Elvatec.Deploy.ViewModels
         }
 
         /// <summary>
-        /// Leaves packages that are in an operation untouched.
+        /// With skipBusyStatus, leaves packages that are in an operation untouched.
         /// </summary>
         public void SetXapStatusInCollection(EzXapOperationStatus status, ICollection<EzXap> collection, bool skipBusyStatus)
         {
             foreach (EzXap eachXap in collection)
             {
-                if (!eachXap.Status.IsInOperation)
+                if (!skipBusyStatus || !eachXap.Status.IsInOperation)
                 {
                     eachXap.SetProgress(status);
                 }
@@ -368,8 +368,11 @@ namespace Elvatec.Deploy.ViewModels
                     }
 
                     // Goes through TryAddXapItem, so items already in the target are not added
-                    // twice.
-                    this.TryAddXapItem(e.NewItems[0] as EzXap, col);
+                    // twice. FullSync then moves the item to the source's index, keeping the order.
+                    if (this.TryAddXapItem(e.NewItems[0] as EzXap, col) && option == SyncOption.FullSync)
+                    {
+                        col.Move(col.Count - 1, e.NewStartingIndex);
+                    }
                     break;
 
                 case NotifyCollectionChangedAction.Remove:

@@ -1,8 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.ComponentModel;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Threading;
 using DrateZo.WP7Tools.DeviceTools;
 using DrateZo.WP7Tools.RemoteTools;
 using DrateZo.WP7Tools.XapTools;
@@ -102,6 +105,32 @@ namespace Elvatec.Deploy.Tests
             Assert.True(result.IsError);
             Deploy(phone, xap);
             Assert.Same(EzXapOperationStatus.DeployFailed, xap.Status);
+        }
+
+        [Fact]
+        public void FailedAppListReachesSubscribersWithItsError()
+        {
+            ApplicationViewModel applications = new ApplicationViewModel();
+            RunWorkerCompletedEventArgs result = null;
+            applications.LoadRemoteApplicationCompleted += (s, e) => result = e;
+            RemoteApplicationHelper helper = (RemoteApplicationHelper)typeof(ApplicationViewModel)
+                .GetField("remoteAppHelper", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(applications);
+            DownloadTests.QueueContext context = new DownloadTests.QueueContext();
+            SynchronizationContext previous = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(context);
+            try
+            {
+                // The phone's folder doesn't exist, so listing its apps fails.
+                helper.RunGetRemoteApplicationsAsync(new DeviceViewModel().CurrentEzDevice.ConnectionManager.CurrentDevice);
+                context.RunNext();
+            }
+            finally
+            {
+                SynchronizationContext.SetSynchronizationContext(previous);
+            }
+
+            Assert.IsType<DirectoryNotFoundException>(result.Error);
+            Assert.Null(applications.RemoteApplications);
         }
     }
 }

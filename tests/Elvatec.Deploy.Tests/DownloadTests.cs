@@ -116,7 +116,7 @@ namespace Elvatec.Deploy.Tests
             }
         }
 
-        private class QueueContext : SynchronizationContext
+        internal class QueueContext : SynchronizationContext
         {
             private readonly BlockingCollection<Action> posted = new BlockingCollection<Action>();
 

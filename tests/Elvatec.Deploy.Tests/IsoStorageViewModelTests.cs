@@ -89,6 +89,17 @@ namespace Elvatec.Deploy.Tests
         }
 
         [Fact]
+        public void ClearedDirectorySelectionIgnoresItsFiles()
+        {
+            this.viewModel.UploadToSelectedFiles(new[] { Path.Combine(this.desktop, "a.txt") });
+            this.viewModel.SelectedDirectory = null;
+
+            this.Root.SelectedFiles.Add(this.Child(this.Root, "a.txt"));
+
+            Assert.Null(this.viewModel.SelectedFile);
+        }
+
+        [Fact]
         public void FilesAndDirectoriesAreDownloaded()
         {
             this.viewModel.UploadToSelectedDirectory(Path.Combine(this.desktop, "folder"));
