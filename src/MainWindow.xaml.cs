@@ -111,18 +111,18 @@ namespace Elvatec.Deploy
 
         private void InputList_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            this.XapViewModel.SelectedLoaclXap = this.InputList.SelectedItem as EzXap;
-            this.XapViewModel.SelectedLoaclXaps = new Collection<EzXap>(this.InputList.SelectedItems.Cast<EzXap>().ToList());
+            this.XapViewModel.SelectedLocalXap = this.InputList.SelectedItem as EzXap;
+            this.XapViewModel.SelectedLocalXaps = new Collection<EzXap>(this.InputList.SelectedItems.Cast<EzXap>().ToList());
         }
 
         private void DeployButton_Click(object sender, RoutedEventArgs e)
         {
-            App.DeviceViewModelDataContext.CurrentOperatingEzDevice.RunDeployAsync(this.XapViewModel.SelectedLoaclXaps, this.XapViewModel.DeployXapCol);
+            App.DeviceViewModelDataContext.CurrentOperatingEzDevice.RunDeployAsync(this.XapViewModel.SelectedLocalXaps, this.XapViewModel.DeployXapCol);
         }
 
         private void RemoveButton_Click(object sender, RoutedEventArgs e)
         {
-            foreach (EzXap xap in this.XapViewModel.SelectedLoaclXaps)
+            foreach (EzXap xap in this.XapViewModel.SelectedLocalXaps)
             {
                 this.XapViewModel.InputXapCol.Remove(xap);
             }

@@ -41,7 +41,7 @@ namespace Elvatec.Deploy.ViewModels
 
         private Collection<EzXap> _selectedLocalXaps;
 
-        private Collection<EzXap> _selectedVitualXaps;
+        private Collection<EzXap> _selectedVirtualXaps;
 
         public XapViewModel()
         {
@@ -50,10 +50,10 @@ namespace Elvatec.Deploy.ViewModels
             this.DeployXapCol = new ObservableCollection<EzXap>();
             this.DownloadXapCol = new ObservableCollection<EzXap>();
             this.DownloadingXapCol = new ObservableCollection<EzXap>();
-            this.SelectedLoaclXaps = new Collection<EzXap>();
-            this.SelectedVitualXaps = new Collection<EzXap>();
+            this.SelectedLocalXaps = new Collection<EzXap>();
+            this.SelectedVirtualXaps = new Collection<EzXap>();
             this.DownloadXapCol.CollectionChanged += this.DownloadXapCollection_CollectionChanged;
-            this.InputXapCol.CollectionChanged += this.InputXapColletcion_CollectionChanged;
+            this.InputXapCol.CollectionChanged += this.InputXapCollection_CollectionChanged;
             this.DownloadingXapCol.CollectionChanged += this.DownloadingXapCol_CollectionChanged;
         }
 
@@ -172,7 +172,7 @@ namespace Elvatec.Deploy.ViewModels
             }
         }
 
-        public EzXap SelectedLoaclXap
+        public EzXap SelectedLocalXap
         {
             get
             {
@@ -184,12 +184,12 @@ namespace Elvatec.Deploy.ViewModels
                 if (this._selectedLocalXap != value)
                 {
                     this._selectedLocalXap = value;
-                    this.NotifyPropertyChanged("SelectedLoaclXap");
+                    this.NotifyPropertyChanged("SelectedLocalXap");
                 }
             }
         }
 
-        public Collection<EzXap> SelectedLoaclXaps
+        public Collection<EzXap> SelectedLocalXaps
         {
             get
             {
@@ -201,24 +201,24 @@ namespace Elvatec.Deploy.ViewModels
                 if (this._selectedLocalXaps != value)
                 {
                     this._selectedLocalXaps = value;
-                    this.NotifyPropertyChanged("SelectedLoaclXaps");
+                    this.NotifyPropertyChanged("SelectedLocalXaps");
                 }
             }
         }
 
-        public Collection<EzXap> SelectedVitualXaps
+        public Collection<EzXap> SelectedVirtualXaps
         {
             get
             {
-                return this._selectedVitualXaps;
+                return this._selectedVirtualXaps;
             }
 
             set
             {
-                if (this._selectedVitualXaps != value)
+                if (this._selectedVirtualXaps != value)
                 {
-                    this._selectedVitualXaps = value;
-                    this.NotifyPropertyChanged("SelectedVitualXaps");
+                    this._selectedVirtualXaps = value;
+                    this.NotifyPropertyChanged("SelectedVirtualXaps");
                 }
             }
         }
@@ -307,7 +307,7 @@ namespace Elvatec.Deploy.ViewModels
             this.SyncWithCollection(e, this.DownloadingXapCol, XapViewModel.SyncOption.Remove);
         }
 
-        private void InputXapColletcion_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
+        private void InputXapCollection_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
             this.SyncWithCollection(e, this.DeployXapCol, XapViewModel.SyncOption.Remove);
         }
