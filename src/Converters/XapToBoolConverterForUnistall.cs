@@ -18,7 +18,6 @@ namespace Elvatec.Deploy.Converters
             if (xap == null)
                 return false;
 
-            var id = xap.AppGuid;
             if (xap.Status.IsInOperation)
                 return false;
 

@@ -265,8 +265,6 @@ namespace Elvatec.Deploy.LocalTools
                                         // where 13 is the index of "v1.0". That gives "My_App",
                                         // shown as "My App". The -2 drops the backslash offset and
                                         // the underscore before the version.
-                                        var tempName = info[info.Length - 2];
-                                        var index = name.IndexOf(tempName);
                                         xap.AppName = name.Substring(
                                             name.LastIndexOf(@"\") + 1
                                             , name.IndexOf(info[info.Length - 2]) - name.LastIndexOf(@"\") - 2).Replace('_', ' ');

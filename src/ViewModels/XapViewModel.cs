@@ -25,7 +25,7 @@ namespace Elvatec.Deploy.ViewModels
         /// <summary>
         /// Starts equal to MAX_DOWNLOADS, since nothing is downloading yet.
         /// </summary>
-        private int _AvailableDownloads = 2;
+        private int _AvailableDownloads = MAX_DOWNLOADS;
 
         private ObservableCollection<EzXap> _deployXapCol;
 
